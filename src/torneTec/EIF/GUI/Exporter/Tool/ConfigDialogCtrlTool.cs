@@ -9,6 +9,8 @@ namespace torneTec.EIF.GUI.Exporter.Tool
   using TorneTec.Hbc.Data;
   using torneTec.EIF.GUI.Definitions.Interfaces;
   using torneTec.EIF.GUI.Exporter.Tool;
+  using Container = torneTec.EIF.Container.Container;
+  using Object = torneTec.EIF.Object.Object;
 
   /// <summary>
   /// Dialog page to configure a Tool product for a Tool exporter.
