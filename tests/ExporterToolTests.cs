@@ -23,6 +23,7 @@ namespace torneTec.EIF.GUI.Exporter.Tool.Tests
     private readonly Access access = new Access();
     private readonly ExporterTool exporter = new ExporterTool(null);
     private readonly ConsoleMessages messages = new ConsoleMessages();
+    private readonly IObjectBase plant;
     private readonly IObjectBase csv;
     private readonly IObjectBase tool;
 
@@ -33,14 +34,14 @@ namespace torneTec.EIF.GUI.Exporter.Tool.Tests
       Process.Start("chmod", "+x " + Path.Combine(this.folder, RelativeTool)).WaitForExit();
       EifObject.Register("torneTec.EIF.GuiConfiguration", new EifObject(new GuiLibrary(this.access, this.folder)));
 
-      IObjectBase plant = this.Add(null, "Plant");
-      this.csv = this.Add(plant, "Csv", "data.csv");
-      this.Add(plant, "Exporter.Tool 2");
-      this.Add(plant, "Unset");
-      this.Add(plant, "Missing", "sub\\missing.txt");
-      this.tool = this.Add(plant, "Tool");
+      this.plant = this.Add(null, "Plant");
+      this.csv = this.Add(this.plant, "Csv", "data.csv");
+      this.Add(this.plant, "Exporter.Tool 2");
+      this.Add(this.plant, "Unset");
+      this.Add(this.plant, "Missing", "sub\\missing.txt");
+      this.tool = this.Add(this.plant, "Tool");
       this.Set(this.tool, "Enabled", true);
-      this.Add(plant, "After", "data.csv");
+      this.Add(this.plant, "After", "data.csv");
       IObjectBase archive = this.Add(null, "Archive");
       this.Set(archive, "IsDisabled", true);
       this.Add(archive, "Backup", "data.csv");
@@ -86,21 +87,23 @@ namespace torneTec.EIF.GUI.Exporter.Tool.Tests
     }
 
     [Fact]
-    public void MacroMenuOffersTheExportersBeforeThisOneInEnabledApplications()
+    public void MacroMenuOffersTheOtherExportersOfEnabledApplications()
     {
       var page = (Control)this.exporter.GetControls(this.tool, out Control[] controls, out _);
       var menu = (ContextMenuStrip)typeof(ConfigDialogCtrlTool).GetField("contextMenuStripMacros", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
       page.Visible = true;
 
-      Assert.Equal(new[] { "<Csv_OutputFile>", "<Unset_OutputFile>", "<Missing_OutputFile>" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+      Assert.Equal(new[] { "<Csv_OutputFile>", "<Unset_OutputFile>", "<Missing_OutputFile>", "<After_OutputFile>" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
       Assert.True(page.Controls["buttonArguments"].Enabled);
       controls[1].Text = "-in";
       menu.Items[0].PerformClick();
       Assert.Equal("-in <Csv_OutputFile>", controls[1].Text);
 
-      var first = (Control)this.exporter.GetControls(this.csv, out _, out _);
-      first.Visible = true;
-      Assert.False(first.Controls["buttonArguments"].Enabled);
+      this.Set(this.plant, "IsDisabled", true);
+      page.Visible = false;
+      page.Visible = true;
+      Assert.Empty(menu.Items);
+      Assert.False(page.Controls["buttonArguments"].Enabled);
     }
 
     [Fact]

@@ -277,11 +277,10 @@ namespace torneTec.EIF.GUI.Exporter.Tool
           foreach (IObjectBase exporter in exporters)
           {
             string name = this.datName.GetValue(exporter);
-            // The loop stops at this exporter, so exporters listed after it under the same
-            // application are also left out. Exporters before it are kept.
+            // Only this exporter is skipped. Exporters before and after it are kept.
             if (this.exporterObject == exporter)
             {
-              break; //do not provide itself as possible result of macro selection
+              continue; //do not provide itself as possible result of macro selection
             }
 
             result.Add(name);
