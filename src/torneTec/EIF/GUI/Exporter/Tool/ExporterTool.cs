@@ -139,6 +139,10 @@ namespace torneTec.EIF.GUI.Exporter.Tool
             {
                 IFMsg.AddMessage(MessageType.Error, moduleStr, null, "Exporter '{0}' task has failed to start. " + ex.Message, name);
             }
+            finally
+            {
+                myProcess.Dispose();
+            }
         }
 
         /// <summary>
@@ -363,7 +367,9 @@ namespace torneTec.EIF.GUI.Exporter.Tool
                     IEnumerable<IObjectBase> instances = relApplicationToExporters.Children(appBase);
                     foreach (IObjectBase current in instances)
                     {
-                        if (datName.GetValue(current) == exporterName)
+                        // The first exporter of that name whose file is found gives the path. Later
+                        // ones are skipped.
+                        if (string.IsNullOrEmpty(path) && datName.GetValue(current) == exporterName)
                         {
                             path = datExportFileName.GetValue(current);
 
