@@ -235,7 +235,7 @@ namespace torneTec.EIF.GUI.Exporter.Tool
     /// <param name="e">Event parameters.</param>
     private void buttonArguments_Click(object sender, EventArgs e)
     {
-      contextMenuStripMacros.Show(this.buttonToolOpen, 5, 0);
+      contextMenuStripMacros.Show(this.buttonArguments, 5, 0);
     }
 
     /// <summary>
@@ -431,11 +431,16 @@ namespace torneTec.EIF.GUI.Exporter.Tool
         }
       }
 
-      // Splitting strips the leading double backslash of a UNC share, so it is put back here. A
-      // path that contains a colon does not get it back.
+      // Splitting strips the leading double backslash of a UNC share, or the single backslash of
+      // a path rooted at the current drive, so it is put back here. A path that contains a colon
+      // does not get it back.
       if (dir.Trim().StartsWith(@"\\") && !dir.Contains(@":"))
       {
         result = @"\\" + result;
+      }
+      else if (dir.Trim().StartsWith(@"\") && !dir.Contains(@":"))
+      {
+        result = @"\" + result;
       }
 
       return result;
