@@ -23,21 +23,15 @@ namespace TorneTec.Hbc.Data
     IEnumerable<IObjectBase> Children(IObjectBase parent);
   }
 
-  public interface IAccessorAccess
-  {
-    IDataAccessor<T> GetDataAccessor<T>(string attribute);
-    IRelationAccessor GetRelationAccessor(string relation, Container container);
-  }
-
   /// <summary>
   /// The management access to the host's data: objects, their named attributes and named relations.
   /// </summary>
-  public class Access : IAccessorAccess
+  public class Access
   {
     private readonly Dictionary<(IObjectBase, string), object> values = new Dictionary<(IObjectBase, string), object>();
     private readonly List<(string Relation, IObjectBase Parent, IObjectBase Child)> links = new List<(string, IObjectBase, IObjectBase)>();
 
-    public IAccessorAccess DataAspect => this;
+    public Access DataAspect => this;
 
     public TransactionAspect TransactionAspect { get; } = new TransactionAspect();
 

@@ -60,8 +60,8 @@ namespace torneTec.EIF.GUI.Exporter.Tool
             var clOperations = EifObject.CreateObject<EifObject>("torneTec.EIF.GuiConfiguration");
             ifGUILib = EifObject.GetInterface<IFGUILibrary>(clOperations);
             access = ifGUILib.GetManagementAccess() as Access;
-            datApplicationPath = ((IAccessorAccess)access.DataAspect).GetDataAccessor<string>("ApplicationPath");
-            datApplicationArgs = ((IAccessorAccess)access.DataAspect).GetDataAccessor<string>("ApplicationArgs");
+            datApplicationPath = access.DataAspect.GetDataAccessor<string>("ApplicationPath");
+            datApplicationArgs = access.DataAspect.GetDataAccessor<string>("ApplicationArgs");
         }
 
         /// <summary>
@@ -77,10 +77,10 @@ namespace torneTec.EIF.GUI.Exporter.Tool
             access = ifGUILib.GetManagementAccess() as Access;
             IFMsg = EifObject.GetInterface<IFMessages>((EifObject)Tool);
 
-            IDataAccessor<string> datName = ((IAccessorAccess)access.DataAspect).GetDataAccessor<string>("Name");
-            IDataAccessor<bool> datEnabled = ((IAccessorAccess)access.DataAspect).GetDataAccessor<bool>("Enabled");
-            IDataAccessor<string> datApplicationPath = ((IAccessorAccess)access.DataAspect).GetDataAccessor<string>("ApplicationPath");
-            IDataAccessor<string> datApplicationArgs = ((IAccessorAccess)access.DataAspect).GetDataAccessor<string>("ApplicationArgs");
+            IDataAccessor<string> datName = access.DataAspect.GetDataAccessor<string>("Name");
+            IDataAccessor<bool> datEnabled = access.DataAspect.GetDataAccessor<bool>("Enabled");
+            IDataAccessor<string> datApplicationPath = access.DataAspect.GetDataAccessor<string>("ApplicationPath");
+            IDataAccessor<string> datApplicationArgs = access.DataAspect.GetDataAccessor<string>("ApplicationArgs");
             IObjectBase objExp = (IObjectBase)exporter;
 
             // All values are read inside one read transaction. It is closed before the process
@@ -432,12 +432,12 @@ namespace torneTec.EIF.GUI.Exporter.Tool
             torneTec.EIF.Container.Container container = new torneTec.EIF.Container.Container("torneTec_EIF_Datahandler_Dalmerex_Exporter_Tool", "");
             container.Add(typeof(Access), access);
 
-            this.relApplication = (IRelationAccessor)((IAccessorAccess)access.DataAspect).GetRelationAccessor("torneTec_EIF_Application", container);
-            this.relApplicationToExporters = (IRelationAccessor)((IAccessorAccess)access.DataAspect).GetRelationAccessor("torneTec_EIF_Exporter_Application", container);
+            this.relApplication = access.DataAspect.GetRelationAccessor("torneTec_EIF_Application", container);
+            this.relApplicationToExporters = access.DataAspect.GetRelationAccessor("torneTec_EIF_Exporter_Application", container);
 
-            this.datIsDisabled = ((IAccessorAccess)access.DataAspect).GetDataAccessor<bool>("IsDisabled");
-            this.datName = ((IAccessorAccess)access.DataAspect).GetDataAccessor<string>("Name");
-            this.datExportFileName = ((IAccessorAccess)access.DataAspect).GetDataAccessor<string>("ExportFileName");
+            this.datIsDisabled = access.DataAspect.GetDataAccessor<bool>("IsDisabled");
+            this.datName = access.DataAspect.GetDataAccessor<string>("Name");
+            this.datExportFileName = access.DataAspect.GetDataAccessor<string>("ExportFileName");
         }
         #endregion
     }
