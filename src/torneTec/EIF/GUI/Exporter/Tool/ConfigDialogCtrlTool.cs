@@ -353,7 +353,7 @@ namespace torneTec.EIF.GUI.Exporter.Tool
       // Only the part after the last backslash is checked against the forbidden characters. With
       // no backslash, LastIndexOf gives -1, so the whole text is taken as the file name.
       string file = fileName.Substring(fileName.LastIndexOf("\\") + 1).Trim();
-      if (r.IsMatch(file))
+      if (invalidFileNameCharacters.IsMatch(file))
       {
         retError = "The specified Tool executable file '" + file + "' contains characters that are not allowed for file names. A file name must not contain one of the following characters: \\ / : * ? \" < > |.";
         return false;
@@ -452,7 +452,7 @@ namespace torneTec.EIF.GUI.Exporter.Tool
     /// <summary>
     /// A regular expression to match all invalid file name characters.
     /// </summary>
-    private static Regex r = new Regex("[" + Regex.Escape("\\/:*?\"<>|") + "]", RegexOptions.Compiled);
+    private static Regex invalidFileNameCharacters = new Regex("[" + Regex.Escape("\\/:*?\"<>|") + "]", RegexOptions.Compiled);
 
     #endregion
   }

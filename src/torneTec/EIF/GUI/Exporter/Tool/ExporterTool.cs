@@ -57,8 +57,8 @@ namespace torneTec.EIF.GUI.Exporter.Tool
         public void Config(object Tool, Control parent)
         {
             //Get all needed accessors	
-            var clOperations = EifObject.CreateObject<EifObject>("torneTec.EIF.GuiConfiguration");
-            ifGUILib = EifObject.GetInterface<IFGUILibrary>(clOperations);
+            var libraryObj = EifObject.CreateObject<EifObject>("torneTec.EIF.GuiConfiguration");
+            ifGUILib = EifObject.GetInterface<IFGUILibrary>(libraryObj);
             access = ifGUILib.GetManagementAccess() as Access;
             datApplicationPath = access.DataAspect.GetDataAccessor<string>("ApplicationPath");
             datApplicationArgs = access.DataAspect.GetDataAccessor<string>("ApplicationArgs");
@@ -72,8 +72,8 @@ namespace torneTec.EIF.GUI.Exporter.Tool
         public void Perform(object Tool, object exporter)
         {
             //Get all needed accessors and interfaces
-            var clOperations = EifObject.CreateObject<EifObject>("torneTec.EIF.GuiConfiguration");
-            ifGUILib = EifObject.GetInterface<IFGUILibrary>(clOperations);
+            var libraryObj = EifObject.CreateObject<EifObject>("torneTec.EIF.GuiConfiguration");
+            ifGUILib = EifObject.GetInterface<IFGUILibrary>(libraryObj);
             access = ifGUILib.GetManagementAccess() as Access;
             IFMsg = EifObject.GetInterface<IFMessages>((EifObject)Tool);
 
@@ -154,32 +154,32 @@ namespace torneTec.EIF.GUI.Exporter.Tool
         {
             IObjectBase exporterObj = (IObjectBase)obj;
             List<string> properties = new List<string>();
-            string path = "Tool path: ";
+            string property = "Tool path: ";
             // The accessors used here are only set in Config, so Config must run before this
             // method.
             string value = datApplicationPath.GetValue(exporterObj);
             if (string.IsNullOrEmpty(value))
             {
-                path += "<not defined>";
+                property += "<not defined>";
             }
             else
             {
-                path += value;
+                property += value;
             }
 
-            properties.Add(path);
-            path = "Arguments: ";
+            properties.Add(property);
+            property = "Arguments: ";
             value = datApplicationArgs.GetValue(exporterObj);
             if (string.IsNullOrEmpty(value))
             {
-                path += "<not defined>";
+                property += "<not defined>";
             }
             else
             {
-                path += value;
+                property += value;
             }
 
-            properties.Add(path);
+            properties.Add(property);
             return properties;
         }
 
