@@ -8,7 +8,6 @@ namespace torneTec.EIF.GUI.Exporter.Tool
   using System.Text.RegularExpressions;
   using TorneTec.Hbc.Data;
   using torneTec.EIF.GUI.Definitions.Interfaces;
-  using torneTec.EIF.GUI.Exporter.Tool;
   using Container = torneTec.EIF.Container.Container;
   using Object = torneTec.EIF.Object.Object;
 
@@ -178,9 +177,7 @@ namespace torneTec.EIF.GUI.Exporter.Tool
 
       if (DialogResult.OK == openFileDlg.ShowDialog(this))
       {
-        string fullName = openFileDlg.FileName;
-
-        textBoxApplicationPath.Text = fullName;
+        textBoxApplicationPath.Text = openFileDlg.FileName;
       }
     }
 

@@ -219,11 +219,10 @@ namespace torneTec.EIF.GUI.Exporter.Tool
 
             var transaction = access.TransactionAspect.StartReadTransaction();
             IObjectBase exporterBase = (IObjectBase)obj;
-            int i;
             if (controls != null)
             {
                 //Check which controls are of interest
-                for (i = 0; i < controls.Length; i++)
+                for (int i = 0; i < controls.Length; i++)
                 {
                     Control control = controls[i];
                     // Matching is by substring of the control name. Index 0 of defValues is
